@@ -110,12 +110,12 @@ namespace GoPuzz
         /// GridGameBaseUserControl　の初期化前に基本値を上書きする
         /// </summary>
         public ColorConnectLoopUserControl() : base(
-            gameTag: "ColorConnectLoop",
-            gameDispName: "カラー・コネクト・ループ",
-            color: "#FFECC59F",
-            description: "マスをクリックして回転させ、線を繋げて輪を作ろう！",
-            successMessage: "🎉 クリア！ スコア（輪の長さ）: {0}",
-            customStartBtn: false
+            _gameTitle: "ColorConnectLoop",
+            _gameDisplayTitle: "カラー・コネクト・ループ",
+            _imageColor: "#FFECC59F",
+            _rulesText: "マスをクリックして回転させ、線を繋げて輪を作ろう！",
+            _gameClearText: "🎉 クリア！ スコア（輪の長さ）: {0}",
+            isAscending: false
         )
         {
             // 基底のgridOutsideHeightをここで調整

@@ -68,7 +68,7 @@ namespace GoPuzz
             if (!isInitialized) return;
 
             var comboBox = sender as System.Windows.Controls.ComboBox;
-            // Tag "0" means all sizes and "3" to "5" one size; if the Tag doesn't parse, the
+            // Tag "0" means all sizes and "5" to "11" one size; if the Tag doesn't parse, the
             // current filter stays.
             if (comboBox?.SelectedItem is System.Windows.Controls.ComboBoxItem item &&
                 item.Tag != null &&
