@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using GoPuzz;
 using Xunit;
 
 namespace GoPuzz.Tests
@@ -24,10 +23,17 @@ namespace GoPuzz.Tests
             return scores;
         }
 
-        // A first game run: no file left by an earlier test run.
+        // Removes a file left by an earlier test run.
+        private static void DeleteScoreFile(string title)
+        {
+            string path = ScoreFile(title);
+            if (File.Exists(path)) File.Delete(path);
+        }
+
+        // A first game run.
         private static ScoreManager NewScores(string title, bool isAscending = false)
         {
-            if (File.Exists(ScoreFile(title))) File.Delete(ScoreFile(title));
+            DeleteScoreFile(title);
             return OpenScores(title, isAscending);
         }
 
@@ -103,7 +109,7 @@ namespace GoPuzz.Tests
             scores.AddScore(15, 9);
             var before = Rows(scores, 0);
 
-            if (File.Exists(ScoreFile("LoadMissing"))) File.Delete(ScoreFile("LoadMissing"));
+            DeleteScoreFile("LoadMissing");
             scores.SetFileName("LoadMissing");
             scores.LoadScores();
             Assert.Equal(before, Rows(scores, 0));
