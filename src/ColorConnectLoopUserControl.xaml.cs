@@ -377,9 +377,8 @@ namespace GoPuzz
 
             if (!validLoopFound)
             {
-                // This runs only after all attempts fail. It writes fixed types and angles into
-                // cells with indices 1 to 3, so tileTypes must already be allocated with at least
-                // 4 rows and columns.
+                // This runs only after all attempts fail. It writes a fixed ring into the cells of
+                // tileBoard with indices 1 to 3, which every board size of 5 or more holds.
                 GenerateFallbackPuzzle();
             }
         }
@@ -663,10 +662,11 @@ namespace GoPuzz
 
         private void GenerateFallbackPuzzle()
         {
-            tileTypes[1, 2] = 0; tileAngles[1, 2] = 90; tileTypes[3, 2] = 0; tileAngles[3, 2] = 90;//右
-            tileTypes[2, 1] = 0; tileAngles[2, 1] = 0; tileTypes[2, 3] = 0; tileAngles[2, 3] = 0;//左
-            tileTypes[1, 1] = 1; tileAngles[1, 1] = 90; tileTypes[1, 3] = 1; tileAngles[1, 3] = 180;//ここから角
-            tileTypes[3, 3] = 1; tileAngles[3, 3] = 270; tileTypes[3, 1] = 1; tileAngles[3, 1] = 0;//「□ ┐」
+            tileBoard[1, 2].Type = TileType.Horizontal; tileBoard[3, 2].Type = TileType.Horizontal;//右
+            tileBoard[2, 1].Type = TileType.Vertical; tileBoard[2, 3].Type = TileType.Vertical;//左
+            tileBoard[1, 1].Type = TileType.BottomRight; tileBoard[1, 3].Type = TileType.BottomLeft;//ここから角
+            tileBoard[3, 3].Type = TileType.TopLeft; tileBoard[3, 1].Type = TileType.TopRight;//「□ ┐」
+            FillEmptyTilesWithDummy();
         }
 
         private void MapTileBoardToLegacyArrays(Tile[,] board)//互換レイヤー：アルゴリズム終了後にtileTypesとtileAnglesに移植処理

@@ -2,10 +2,10 @@
  * Runs a sliding-tile merge game on the base control's square board. StartNewGame picks a target
  * from the board size, clears the move counter and seeds two 2-tiles. Every arrow key or button
  * press goes through MoveTiles, which calls one of four Slide methods that compact and merge each
- * row or column of the shared board array in place. MoveTiles then bumps the move count, checks
- * for a tile at or above the target, spawns new 2-tiles unless the game was just cleared, and
- * redraws the whole grid. On a clear, the base OnGameCleared pulls the move count through
- * CalcScore to show it and save it.
+ * row or column of the shared board array in place. When a tile moved or merged, MoveTiles then
+ * bumps the move count, checks for a tile at or above the target, spawns new 2-tiles unless the
+ * game was just cleared, and redraws the whole grid. On a clear, the base OnGameCleared pulls the
+ * move count through CalcScore to show it and save it.
  */
 using System;
 using System.Collections.Generic;
@@ -480,7 +480,8 @@ namespace GoPuzz
 
         /// <summary>
         /// Takes one of the direction strings that the arrow buttons use as Tag values and that the
-        /// key handler passes. Any other string leaves moved false and changes nothing.
+        /// key handler passes. Any other string, or a direction in which no tile moves or merges,
+        /// leaves moved false and changes nothing.
         /// </summary>
         private void MoveTiles(string direction)
         {
@@ -489,20 +490,16 @@ namespace GoPuzz
             switch (direction)
             {
                 case "Left":
-                    SlideLeft();
-                    moved = true;
+                    moved = SlideLeft();
                     break;
                 case "Right":
-                    SlideRight();
-                    moved = true;
+                    moved = SlideRight();
                     break;
                 case "Up":
-                    SlideUp();
-                    moved = true;
+                    moved = SlideUp();
                     break;
                 case "Down":
-                    SlideDown();
-                    moved = true;
+                    moved = SlideDown();
                     break;
             }
 

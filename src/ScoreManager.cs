@@ -269,8 +269,8 @@ namespace GoPuzz
                 return;
 
             // Existing sizes are emptied but kept, so sizes from InitializeList still show up with
-            // no records.
-            foreach (int gridSize in _scoresPerSize.Keys)
+            // no records. Keys are copied first because the loop replaces dictionary values.
+            foreach (int gridSize in _scoresPerSize.Keys.ToList())
             {
                 _scoresPerSize[gridSize] = new List<ScoreRecord>();
             }
@@ -296,6 +296,8 @@ namespace GoPuzz
             }
             catch (Exception)
             {
+                // The unreadable file is kept: with no path, SaveScores cannot write over it.
+                _filePath = "";
             }
         }
     }

@@ -117,6 +117,8 @@ namespace GoPuzz.Tests
             File.WriteAllText(ScoreFile("Load"), "[{ \"Score\": 1,");
             var broken = OpenScores("Load");
             Assert.Empty(broken.GetRankedScores(0));
+            broken.AddScore(20, 9);
+            Assert.Equal("[{ \"Score\": 1,", File.ReadAllText(ScoreFile("Load")));
         }
     }
 }
