@@ -212,17 +212,17 @@ namespace GoPuzz
 			Random rnd = new Random();
 
 			// 直進を続ける確率と、必ず直進する最大回数を定義
-			double turnChance = 0.7;
+			double straightChance = 0.7;
 			// A new heading is followed by at least one forced straight step: after a turn
 			// straightCount is 1, the next step continues while straightCount is below 2, and
 			// after that it continues with probability 0.7.
 			int maxStraight = 2;
 
 			// 目的色の選択とマップ初期化
-			targetTileType = (TileType)(rnd.Next(2) == 0 ? TileType.NormalFace : TileType.NormalBack);
+			targetTileType = rnd.Next(2) == 0 ? TileType.NormalFace : TileType.NormalBack;
 			// The colour opposite the target; path tiles are flipped to it so the player must flip
 			// them back.
-			TileType markedTileType = (TileType)(targetTileType == TileType.NormalFace ? TileType.NormalBack : TileType.NormalFace);
+			TileType markedTileType = targetTileType == TileType.NormalFace ? TileType.NormalBack : TileType.NormalFace;
 
 			tileBoard = new Tile[gridSize, gridSize];
 			for (int y = 0; y < gridSize; y++)
@@ -279,7 +279,7 @@ namespace GoPuzz
 
 				if (validDirs.Count == 0) break; // 行き止まり
 
-				// 直進できる場合は「maxStraight回の直線」か「turnChance確率」を残して直進を通す
+				// 直進できる場合は「maxStraight回の直線」か「straightChance確率」を残して直進を通す
 				int dirIdx = -1;
 				// lastDirIndex is -1 on the first step, so the first heading is always random.
 				if (lastDirIndex != -1)
@@ -288,7 +288,7 @@ namespace GoPuzz
 					{
 						dirIdx = lastDirIndex;
 					}
-					else if (canContinue && rnd.NextDouble() < turnChance)
+					else if (canContinue && rnd.NextDouble() < straightChance)
 					{
 						dirIdx = lastDirIndex;
 					}
@@ -403,17 +403,15 @@ namespace GoPuzz
 		{
 			// 目的色以外のタイルが残っていなければクリア
 			bool isAllColorChanged = true;
-			// The loop variable named y serves as the first array index and is compared with
-			// startX, and x with startY, so tileBoard[y, x] is still indexed [column, row].
-			for (int y = 0; y < gridSize; y++)
+			for (int x = 0; x < gridSize; x++)
 			{
-				for (int x = 0; x < gridSize; x++)
+				for (int y = 0; y < gridSize; y++)
 				{
-					if (y != startX || x != startY)
+					if (x != startX || y != startY)
 					{
-						if (y != goalX || x != goalY)
+						if (x != goalX || y != goalY)
 						{
-							if (tileBoard[y, x].Type != targetTileType)
+							if (tileBoard[x, y].Type != targetTileType)
 							{
 								isAllColorChanged = false;
 								// This break only leaves the inner loop; the outer check stops the
