@@ -445,10 +445,10 @@ namespace GoPuzz
 					}
 				}
 
-				// One entry per step. IsCorner records that the cell was already on the path (a
+				// One entry per step. IsCrossing records that the cell was already on the path (a
 				// crossing), and IsBend that the beam turned there. A crossed cell appears once
 				// for each visit.
-				var currentTrajectory = new List<(int X, int Y, int Dir, bool IsCorner, bool IsBend)>();
+				var currentTrajectory = new List<(int X, int Y, int Dir, bool IsCrossing, bool IsBend)>();
 
 				// 2. ランダムにスタートを配置し、向きをランダムに決める
 				startX = random.Next(gridSize);
@@ -519,14 +519,14 @@ namespace GoPuzz
 					{
 						// (currentDir+1)%4 is the clockwise neighbour and +3 the counterclockwise
 						// one; from up (0) they give right (1) and left (3).
-						int leftDir = (currentDir + 1) % 4;
-						int rightDir = (currentDir + 3) % 4;
+						int rightDir = (currentDir + 1) % 4;
+						int leftDir = (currentDir + 3) % 4;
 
 						// ⚠重要⚠：currentX, currentY は直前の進行で既に次のマス移動後の座標になっているため、
 						// その位置から直角に曲がる方向の空きマス（曲がる先の1歩先）をチェックする。
 						// 曲がる先が空いていれば候補に追加
-						if (CanMove(currentX, currentY, leftDir)) availableMoves.Add(leftDir);
 						if (CanMove(currentX, currentY, rightDir)) availableMoves.Add(rightDir);
+						if (CanMove(currentX, currentY, leftDir)) availableMoves.Add(leftDir);
 					}
 
 					// 軌道を記録
@@ -538,7 +538,7 @@ namespace GoPuzz
 					if (availableMoves.Count == 0)
 					{
 						// 進める方向が無い場合は、既に軌道上だった末尾のマスを取り除き、最後のマスをゴールとする
-						while (currentTrajectory.Count > 0 && currentTrajectory.Last().IsCorner)
+						while (currentTrajectory.Count > 0 && currentTrajectory.Last().IsCrossing)
 						{
 							currentTrajectory.RemoveAt(currentTrajectory.Count - 1);
 						}
@@ -556,23 +556,23 @@ namespace GoPuzz
 						currentY = prev.Y;
 
 						// ゴールがスタートの初期方向の直線上にある場合はリトライさせる
-						bool isWallTouching = false;
+						bool isGoalOnStartLine = false;
 						// Rejects a goal in the start's column when the beam is launched up or
 						// down, or in the start's row when it is launched left or right, whether
 						// the goal lies ahead of the start or behind it.
 						if (initialDir == 0 || initialDir == 2)
 						{
 							// 上下方向に発射する時はX座標がスタートと同じならリトライ
-							if (currentX == startX) isWallTouching = true;
+							if (currentX == startX) isGoalOnStartLine = true;
 						}
 						else
 						{
 							// 左右方向に発射する時はY座標がスタートと同じならリトライ
-							if (currentY == startY) isWallTouching = true;
+							if (currentY == startY) isGoalOnStartLine = true;
 						}
 
 						// 曲がり回数が最小値以上なら生成成功
-						int minAngle = Math.Max(2, (gridSize / 3) + 1);
+						int minBendCount = Math.Max(2, (gridSize / 3) + 1);
 						// The required number of bends grows with the grid: gridSize 6 needs
 						// max(2, 3) = 3, gridSize 3 needs 2 and gridSize 9 needs 4. The last entry
 						// is left out of the count.
@@ -585,18 +585,18 @@ namespace GoPuzz
 							}
 						}
 
-						mapGenerated = (isWallTouching == false && currentBendCount >= minAngle);
+						mapGenerated = (isGoalOnStartLine == false && currentBendCount >= minBendCount);
 						break;
 					}
 
 					// 次に進む方向を決める
 					int nextActualDir = currentDir;
-					// applyDirs holds the turn options only when going straight is also possible;
+					// turnDirs holds the turn options only when going straight is also possible;
 					// otherwise availableMoves is used as it is.
-					var applyDirs = availableMoves.Contains(currentDir) == true
+					var turnDirs = availableMoves.Contains(currentDir) == true
 									? availableMoves.Where(dir => dir != currentDir).ToList()
 									: new List<int>();
-					if (availableMoves.Contains(currentDir) == true && applyDirs.Count > 0)
+					if (availableMoves.Contains(currentDir) == true && turnDirs.Count > 0)
 					{
 						// 直進と曲がりの両方が可能な場合は、一定確率で直進して長いルートを生み出す
 						double goStraightProb = 0.75;
@@ -611,7 +611,7 @@ namespace GoPuzz
 						else
 						{
 							// ランダムに左右に曲がる
-							nextActualDir = applyDirs[random.Next(applyDirs.Count)];
+							nextActualDir = turnDirs[random.Next(turnDirs.Count)];
 						}
 					}
 					else
@@ -667,7 +667,7 @@ namespace GoPuzz
 						if (t.X == currentTrajectory.Last().X &&
 							t.Y == currentTrajectory.Last().Y &&
 							t.Dir == currentTrajectory.Last().Dir &&
-							t.IsCorner == currentTrajectory.Last().IsCorner &&
+							t.IsCrossing == currentTrajectory.Last().IsCrossing &&
 							t.IsBend == currentTrajectory.Last().IsBend
 							)
 						{
