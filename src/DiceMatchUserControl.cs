@@ -292,7 +292,7 @@ namespace GoPuzz
             // control is hosted in a MainWindow, and null otherwise.
             if (Window.GetWindow(this) is MainWindow mainWindow)
             {
-                return new System.Action(mainWindow.ShowDiceMatch);
+                return mainWindow.ShowDiceMatch;
             }
             return null;
         }
@@ -301,8 +301,7 @@ namespace GoPuzz
         {
             var bc = new BrushConverter();
             // A null conversion result falls back to a black brush.
-            var result = bc.ConvertFromString(imageColor) as Brush;
-            return result ?? Brushes.Black;
+            return bc.ConvertFromString(imageColor) as Brush ?? Brushes.Black;
         }
 
         #endregion
