@@ -411,8 +411,8 @@ namespace GoPuzz
 
             // The two paths leave at right angles to that direction and away from each other; for
             // direction 2, path A heads left (3) and path B heads right (1).
-            int idxA2B = (initialDir + 1) % 4; // 経路Aの初期方向（時計回り）
-            int idxB2A = (initialDir + 3) % 4; // 経路Bの初期方向（反時計回り）
+            int initialDirA = (initialDir + 1) % 4; // 経路Aの初期方向（時計回り）
+            int initialDirB = (initialDir + 3) % 4; // 経路Bの初期方向（反時計回り）
 
             var pathA = new List<PathNode> { new PathNode(startX, startY) };
             var pathB = new List<PathNode> { new PathNode(startX, startY) };
@@ -423,7 +423,7 @@ namespace GoPuzz
             bool aFinished = false, bFinished = false;
             // Both straight counters start at the threshold, so neither path is forced straight on
             // its first step.
-            int dA = idxA2B, dB = idxB2A, sA = minStraightStepsAfterTurn, sB = minStraightStepsAfterTurn;
+            int dA = initialDirA, dB = initialDirB, sA = minStraightStepsAfterTurn, sB = minStraightStepsAfterTurn;
 
             while (!aFinished || !bFinished)
             {
